@@ -1,4 +1,3 @@
-using Resto.Front.Api.UI;
 using System;
 using System.Windows.Threading;
 

@@ -1,13 +1,11 @@
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
-using Resto.Front.Api.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Threading;
 using Resto.Front.Api.Data.Common;
-using Resto.Front.Api.Extensions;
 using Polly;
 using Resto.Front.Api.Exceptions;
 using Serilog;

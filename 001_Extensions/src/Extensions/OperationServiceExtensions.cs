@@ -146,7 +146,7 @@ namespace Plugin.Quademex.App.Extensions
             editSession.ChangeDeliveryProblemComment(comment, order as IDeliveryOrderStub);
             editSession.ChangeDeliveryProblemStatus(true, order as IDeliveryOrderStub);
 
-            operationService.SubmitChanges(global::PluginContext.Credentials, editSession);
+            operationService.SubmitChanges(Plugin.Quademex.PluginContext.Credentials, editSession);
         }
     }
 }

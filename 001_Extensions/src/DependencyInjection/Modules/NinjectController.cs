@@ -1,5 +1,4 @@
 using Ninject;
-using Ninject.Infrastructure.Disposal;
 using Ninject.Modules;
 using System;
 

@@ -4,7 +4,6 @@ namespace Plugin.Quademex.App.Extensions.Order
     using Awesome.Iiko.ViewSession.Enums;
     using Resto.Front.Api.Data.Orders;
     using Resto.Front.Api.Editors;
-    using Resto.Front.Api.UI;
     using System;
     using Resto.Front.Api;
     using Polly;
@@ -15,7 +14,7 @@ namespace Plugin.Quademex.App.Extensions.Order
     {
         public static IOrder GetCurrentVersion(this IOrder order)
         {
-            return global::PluginContext.Operations.GetOrderById(order?.Id ?? Guid.Empty);
+            return Plugin.Quademex.PluginContext.Operations.GetOrderById(order?.Id ?? Guid.Empty);
         }
 
         public static IOrder SetDeliveryProblem(this IOrder order, IOperationService operationService, string comment)
@@ -38,7 +37,7 @@ namespace Plugin.Quademex.App.Extensions.Order
                 }
                 catch (EntityAlreadyInUseException)
                 {
-                    global::PluginContext.Operations.AddWarningMessage($"Заказ был помечен как проблемный, пожалуйста закройте окно редактора, для завершения операции."
+                    Plugin.Quademex.PluginContext.Operations.AddWarningMessage($"Заказ был помечен как проблемный, пожалуйста закройте окно редактора, для завершения операции."
                         , TimeSpan.FromSeconds(2));
                     return false;
                 }

@@ -9,7 +9,6 @@ namespace Plugin.Quademex.App.Extensions.Order
     using Resto.Front.Api;
     using Resto.Front.Api.Data.Orders;
     using Resto.Front.Api.Editors;
-    using Resto.Front.Api.UI;
     using Serilog;
     using Polly;
     using Resto.Front.Api.Exceptions;
@@ -44,7 +43,7 @@ namespace Plugin.Quademex.App.Extensions.Order
                 {
                     retryPolicyWaitAndRetry.Execute(() =>
                     {
-                        externalData = order.SetExternalData(key, data, global::PluginContext.Operations);
+                        externalData = order.SetExternalData(key, data, Plugin.Quademex.PluginContext.Operations);
                     });
                 }
                 catch (EntityAlreadyInUseException)
@@ -65,7 +64,7 @@ namespace Plugin.Quademex.App.Extensions.Order
             {                
                     try
                     {
-                        global::PluginContext.Operations.TryEditCurrentOrder(arg =>
+                        Plugin.Quademex.PluginContext.Operations.TryEditCurrentOrder(arg =>
                         {
                             externalData = order.SetExternalData(key, data, arg.Item2);
                         });
@@ -105,7 +104,7 @@ namespace Plugin.Quademex.App.Extensions.Order
 
         public static T GetExternalData<T>(this IOrder order, string key)
         {
-            var externalString = global::PluginContext.Operations.TryGetOrderExternalDataByKey(order, key) ?? "{}";
+            var externalString = Plugin.Quademex.PluginContext.Operations.TryGetOrderExternalDataByKey(order, key) ?? "{}";
             return externalString.FromJson<OrderExternalData<T>>().Data;
         }
     }

@@ -1,0 +1,6 @@
+namespace Plugin.Quademex.App.Interfaces
+{
+    public interface IQuademexPluginConfig
+    {
+    }
+}
