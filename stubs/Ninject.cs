@@ -37,16 +37,13 @@ namespace Ninject
             if (!_singleton)
                 return _factory(kernel);
 
-            lock (this)
+            if (!_created)
             {
-                if (!_created)
-                {
-                    _instance = _factory(kernel);
-                    _created = true;
-                }
-
-                return _instance;
+                _instance = _factory(kernel);
+                _created = true;
             }
+
+            return _instance;
         }
     }
 
