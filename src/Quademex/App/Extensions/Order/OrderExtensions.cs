@@ -23,7 +23,7 @@ namespace Plugin.Quademex.App.Extensions.Order
             .HandleResult<bool>(item => !item)
             .WaitAndRetry(120,
                 x => TimeSpan.FromSeconds(2),
-                onRetry: (restResponse, timeSpan, retryNumber, context) =>
+                onRetry: (outcome, timeSpan, retryNumber, context) =>
                 {
                 })
             .Execute(() =>

@@ -48,19 +48,19 @@ namespace Plugin.Quademex.App.Extensions.Order
                 }
                 catch (EntityAlreadyInUseException)
                 {
-                    SetInternalData();
+                    SetExternalDataInEditor();
                 }
             }
             catch (EntityAlreadyInUseException)
             {
-                SetInternalData();
+                SetExternalDataInEditor();
             }
             catch (Exception ex) {
                 Log.Error(ex, "External data not set to order {OrderNum}:{OrderId} key:{Key} data:{@Data}: {ErrorMessage}", order.Number, order.Id, key, externalData, ex.Message);
                 throw;
             }
 
-            void SetInternalData()
+            void SetExternalDataInEditor()
             {                
                     try
                     {
