@@ -22,10 +22,8 @@ namespace Plugin.Quademex.App.Handlers
         {
             _createdOrderIds = PluginContext.Operations.GetOrders(false).Select(item => item.Id).ToList();
 
-            var compositeDisposable = new IDisposable[] {
-                PluginContext.Notifications.OrderChanged.Subscribe(OnOrderCreated)
-            };
-            _subscriptions = new System.Reactive.Disposables.CompositeDisposable(compositeDisposable);
+            _subscriptions = new System.Reactive.Disposables.CompositeDisposable(
+                PluginContext.Notifications.OrderChanged.Subscribe(OnOrderCreated));
         }
 
         private void OnOrderCreated(EntityChangedEventArgs<IOrder> arg)

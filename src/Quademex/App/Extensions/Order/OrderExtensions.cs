@@ -37,7 +37,7 @@ namespace Plugin.Quademex.App.Extensions.Order
                 }
                 catch (EntityAlreadyInUseException)
                 {
-                    Plugin.Quademex.PluginContext.Operations.AddWarningMessage($"Заказ был помечен как проблемный, пожалуйста закройте окно редактора, для завершения операции."
+                    Plugin.Quademex.PluginContext.Operations.AddWarningMessage("Заказ был помечен как проблемный, пожалуйста закройте окно редактора, для завершения операции."
                         , TimeSpan.FromSeconds(2));
                     return false;
                 }
