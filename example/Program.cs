@@ -1,4 +1,4 @@
-// The front's part and no more: starts the stand-in iikoFront and loads the plug-in's IFrontPlugin
+// Starts the stand-in iikoFront and loads the plug-in's IFrontPlugin
 // class as the front does, through its licence check; the front's log is printed as it is written.
 using Resto.Front.Api;
 
